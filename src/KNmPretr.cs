@@ -92,22 +92,10 @@ namespace KNmPretrBD
 
                 return Result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException E)
             {
-                // Same single retry as for communication failures; OwnerData and ErrorCount are
-                // written by the retried call.
-                InicializaServer();
-                pvarresult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount,
-                                ref OwnerData);
-
-                if (pvarresult == null)
-                    Result = DBNull.Value;
-                else
-                {
-                    Result = pvarresult;
-                }
-
-                return Result;
+                // Not retried: the server may already have applied the delta.
+                throw new COMException(E.GetType().FullName + Message);
             }
             catch (Exception E)
             {
@@ -354,17 +342,17 @@ namespace KNmPretrBD
             }
             catch (CommunicationException E)
             {
-                // Communication failures and timeouts do not throw; they return 0 with the
-                // exception text in p_txtError and 0 in p_data_out.
+                // Communication failures and timeouts do not throw; they return 1, the error code,
+                // with the exception text in p_txtError and 0 in p_data_out.
                 p_data_out = 0;
                 p_txtError = E.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException E)
             {
                 p_data_out = 0;
                 p_txtError = E.Message;
-                return 0;
+                return 1;
             }
             catch (Exception E)
             {
@@ -580,15 +568,10 @@ namespace KNmPretrBD
                 return retorno;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException E)
             {
-                InicializaServer();
-                object[] pDataINArray2 = (object[])pDataIN;
-                object[] pDataOUTArray2;
-                int retorno = com.EjecutarSQL(pDataINArray2, out pDataOUTArray2, out pStError);
-                pDataOUT = pDataOUTArray2;
-                return retorno;
-
+                // Not retried: the server may already have run the statement.
+                throw new COMException(E.GetType().FullName + "  " + Message);
             }
             catch (Exception E)
             {
@@ -600,7 +583,9 @@ namespace KNmPretrBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the channel without closing the previous one.
+            // Each call aborts the previous channel, which may be faulted, and replaces it.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IKNmPretrWCF>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)

@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using KNmPretrBD;
 using Xunit;
@@ -28,6 +30,13 @@ namespace KNmPretrBD.Tests
             if (login)
                 Assert.Equal(0, pretr.ProgramLogin(new object[] { "ana" }, out _, out _));
             return pretr;
+        }
+
+        /// <summary>Makes the channel's next call time out while the server is still at it.</summary>
+        private static void ShortenTimeout(KNmPretr pretr)
+        {
+            object channel = typeof(KNmPretr).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pretr);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromMilliseconds(200);
         }
 
         [Fact]
@@ -144,6 +153,21 @@ namespace KNmPretrBD.Tests
             pretr.ProgramLogin(new object[] { "ana" }, out _, out _);
             pretr.Dispose();
             Assert.Throws<COMException>(() => pretr.Generic(new object[] { 1 }, out _));
+        }
+
+        [Fact]
+        public void TimedOutWrites_AreReportedAndNotSentAgain()
+        {
+            KNmPretr pretr = Connect();
+            pretr.EjecutarSQL(new object[] { "CREATE TABLE n (x); WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 400) INSERT INTO n SELECT x FROM c; " +
+                "CREATE TABLE t (a); CREATE TRIGGER slow AFTER INSERT ON t BEGIN SELECT count(*) FROM n, n AS m, n AS o; END" }, out _, out _);
+            ShortenTimeout(pretr);
+            Assert.Contains("tiempo de inactividad", Assert.Throws<COMException>(() => pretr.EjecutarSQL(new object[] { "INSERT INTO t VALUES (1)" }, out _, out _)).Message);
+            pretr.AS_GetProviderNames(); // reconnects the timed-out channel
+            ShortenTimeout(pretr);
+            Assert.Contains("tiempo de inactividad", Assert.Throws<COMException>(() => pretr.AS_ApplyUpdates("t", new object[] { new object[] { 2 } }, -1, out _, ref ownerData)).Message);
+            Assert.Equal(0, pretr.EjecutarSQL(new object[] { "SELECT a FROM t" }, out object rows, out _));
+            Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, rows);
         }
     }
 }
