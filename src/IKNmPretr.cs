@@ -13,6 +13,8 @@ namespace KNmPretrBD
         /// <summary>
         /// Must be called before any other member, since it creates the service channel.
         /// </summary>
+        /// <param name="valueA">The server's host and port.</param>
+        /// <param name="valueB">The service's name on that server.</param>
         void Set_Appserver(string valueA, string valueB);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);

@@ -25,8 +25,8 @@ namespace KNmPretrBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_serverAddress;
+        private string g_serviceName;
         /// <summary>
         /// User-facing text used for timeouts and some communication failures in place of the
         /// exception's own message.
@@ -41,7 +41,7 @@ namespace KNmPretrBD
         {
             // Recreates the channel from the last values given to Set_Appserver, so Set_Appserver
             // must have been called once before any retry path runs.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_serverAddress, g_serviceName);
             // Replays the input of the last ProgramLogin call on the new channel; a return of 1
             // turns the error text into a COMException and the original call is not retried.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -581,8 +581,8 @@ namespace KNmPretrBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_serverAddress = valueA;
+            g_serviceName = valueB;
             // Each call aborts the previous channel, which may be faulted, and replaces it.
             if (com != null)
                 ((IClientChannel)com).Abort();
