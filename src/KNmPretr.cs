@@ -51,7 +51,6 @@ namespace KNmPretrBD
          out int ErrorCount, ref object OwnerData)
         {
             object pvarresult;
-            object Result;
             try
             {
                 pvarresult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount,
@@ -60,15 +59,13 @@ namespace KNmPretrBD
                 // rather than an empty value.
                 if (pvarresult == null)
                 {
-                    Result = DBNull.Value;
+                    return DBNull.Value;
 
                 }
                 else
                 {
-                    Result = pvarresult;
+                    return pvarresult;
                 }
-
-                return Result;
 
             }
             catch (FaultException E)
@@ -84,13 +81,11 @@ namespace KNmPretrBD
                                 ref OwnerData);
 
                 if (pvarresult == null)
-                    Result = DBNull.Value;
+                    return DBNull.Value;
                 else
                 {
-                    Result = pvarresult;
+                    return pvarresult;
                 }
-
-                return Result;
             }
             catch (TimeoutException E)
             {
@@ -116,7 +111,7 @@ namespace KNmPretrBD
             object[] pDataParams;
             // An array is passed as it is; any other single value is wrapped in a one-element
             // array, for example 5 becomes { 5 }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 pDataParams = (object[])Params;
             else
             {
@@ -170,8 +165,7 @@ namespace KNmPretrBD
             }
             try
             {
-                object pvarresult = com.AS_DataRequest(ProviderName, pDataParams);
-                return pvarresult;
+                return com.AS_DataRequest(ProviderName, pDataParams);
 
 
             }
@@ -184,8 +178,7 @@ namespace KNmPretrBD
                 // Only communication failures are retried here; a timeout is reported with the
                 // inactivity message.
                 InicializaServer();
-                object pvarresult = com.AS_DataRequest(ProviderName, pDataParams);
-                return pvarresult;
+                return com.AS_DataRequest(ProviderName, pDataParams);
             }
             catch (TimeoutException E)
             {
@@ -202,9 +195,7 @@ namespace KNmPretrBD
         {
             try
             {
-                object pvarresult = com.AS_GetProviderNames();
-
-                return pvarresult;
+                return com.AS_GetProviderNames();
 
 
             }
@@ -215,9 +206,7 @@ namespace KNmPretrBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object pvarresult = com.AS_GetProviderNames();
-
-                return pvarresult;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException E)
             {
@@ -234,9 +223,7 @@ namespace KNmPretrBD
         {
             try
             {
-                object pvarresult = com.AS_GetParams(ProviderName, ref OwnerData);
-
-                return pvarresult;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
 
 
             }
@@ -247,9 +234,7 @@ namespace KNmPretrBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object pvarresult = com.AS_GetParams(ProviderName, ref OwnerData);
-
-                return pvarresult;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException E)
             {
@@ -266,10 +251,7 @@ namespace KNmPretrBD
         {
             try
             {
-                object pvarresult = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData
-                    );
-
-                return pvarresult;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
 
 
             }
@@ -280,10 +262,7 @@ namespace KNmPretrBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object pvarresult = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData
-                    );
-
-                return pvarresult;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException E)
             {
@@ -493,8 +472,7 @@ namespace KNmPretrBD
             try
             {
                 object[] pDataArray = (object[])pDataIN;
-                int iRetorno = com.GenerarRMT(pDataArray);
-                return iRetorno;
+                return com.GenerarRMT(pDataArray);
             }
             catch (FaultException E)
             {
